@@ -1,5 +1,6 @@
 using Discord;
 using Discord.Commands;
+using Discord.Net.Rest;
 using Discord.WebSocket;
 using Microsoft.Extensions.DependencyInjection;
 using System;
@@ -25,7 +26,15 @@ namespace bot_mivoto
 
         public async Task RunBotAsync()
         {
-            _client = new DiscordSocketClient();
+            // DISCORD_API_URL points the REST client at another Discord API (such as the stand-in in
+            // stubs/); the gateway's address then comes from that API's gateway/bot answer.
+            string apiUrl = Environment.GetEnvironmentVariable("DISCORD_API_URL");
+            _client = new DiscordSocketClient(new DiscordSocketConfig
+            {
+                RestClientProvider = url => DefaultRestClientProvider.Create()(apiUrl ?? url),
+                // Since API v10 a server message's text reaches only a bot that asks for MessageContent.
+                GatewayIntents = GatewayIntents.AllUnprivileged | GatewayIntents.MessageContent
+            });
             _commands = new CommandService();
             // Client and command service are registered as singletons so modules built per command
             // can receive the same instances through the provider.
@@ -34,7 +43,8 @@ namespace bot_mivoto
                 .AddSingleton(_commands)
                 .BuildServiceProvider();
 
-            string token = "YOUR_BOT_TOKEN";
+            // The bot's token comes from the environment, never from the source.
+            string token = Environment.GetEnvironmentVariable("DISCORD_TOKEN");
             _client.Log += _client_Log;
 
             // Handlers and modules are registered before login, so messages that arrive once the
