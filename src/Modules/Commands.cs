@@ -10,9 +10,9 @@ namespace bot_mivoto.Modules
         [Command("help")]
         public async Task help()
         {
-            await ReplyAsync("!check - Расписание пар на текущий день недели\n" + 
-                           "!bell - Расписание звонков\n" +
-                           "!check all - Полное расписание");
+            await ReplyAsync("&check - Расписание пар на текущий день недели\n" + 
+                           "&bell - Расписание звонков\n" +
+                           "&check all - Полное расписание");
         }
 
         [Command("say")]
