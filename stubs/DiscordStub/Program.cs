@@ -69,7 +69,6 @@ namespace DiscordStub
         private static async Task HandleAsync(HttpListenerContext context, int port)
         {
             string path = context.Request.Url.AbsolutePath;
-            Console.Error.WriteLine($"{context.Request.HttpMethod} {path}");
             if (context.Request.IsWebSocketRequest && path == "/gateway")
             {
                 HttpListenerWebSocketContext ws = await context.AcceptWebSocketAsync(null);
