@@ -45,6 +45,8 @@ namespace bot_mivoto.Tests
             {
                 if (clock.Elapsed > _timeout)
                 {
+                    // No caller holds this run yet, so both processes are ended here.
+                    Dispose();
                     throw new TimeoutException("The bot did not connect:\n" + string.Join("\n", Console));
                 }
                 Thread.Sleep(100);
