@@ -20,7 +20,7 @@ namespace bot_mivoto.Modules
         public Task SayAsync([Remainder][Summary("The text to echo")] string echo)
         {
             // Sends the remainder of the message unchanged, with no text-to-speech and no embed.
-            return ReplyAsync(echo, false, null, null, null, null);
+            return ReplyAsync(echo);
         }
 
         [Command("bell")]
