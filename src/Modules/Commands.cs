@@ -57,10 +57,10 @@ namespace bot_mivoto.Modules
         {
             DateTime now = DateTime.Now;
             DateTime day = DateTime.Today;
-            int halfday = Convert.ToInt32(now.Hour);
+            int hour = now.Hour;
             // The day name comes from the DayOfWeek enum, which is always in English and does not
             // depend on culture, so the string comparisons below are stable.
-            string tmp = Convert.ToString(day.DayOfWeek);
+            string dayName = Convert.ToString(day.DayOfWeek);
             
             string mon = "Понеділок:\n1.Лінійна алгебра та аналітична геометрія(Петренко О.О.)\n2.Українська мова(Шевчук Б.Б.)\n3.Історія України(Бондар В.В.)\n4.Математичний аналіз(Ткаченко Г.Г.)";
             string tue = "Вівторок:\n1.Основи програмування(Мельник Д.Д.)\n2.Екологія(Кравець Е.Е.)\n3.Історія України(Бондар В.В.)\n4.Математика(Лисенко Ж.Ж.)";
@@ -70,27 +70,27 @@ namespace bot_mivoto.Modules
             
             // Exactly one branch matches, because every DayOfWeek value is covered, so exactly one
             // reply is sent.
-            if (tmp == "Monday")
+            if (dayName == "Monday")
             {
-                await ReplyAsync(halfday < 16 ? mon : $"(На завтра)\n{tue}");
+                await ReplyAsync(hour < 16 ? mon : $"(На завтра)\n{tue}");
             }
-            if (tmp == "Tuesday")
+            if (dayName == "Tuesday")
             {
-                await ReplyAsync(halfday < 16 ? tue : $"(На завтра)\n{wed}");
+                await ReplyAsync(hour < 16 ? tue : $"(На завтра)\n{wed}");
             }
-            if (tmp == "Wednesday")
+            if (dayName == "Wednesday")
             {
-                await ReplyAsync(halfday < 16 ? wed : $"(На завтра)\n{thur}");
+                await ReplyAsync(hour < 16 ? wed : $"(На завтра)\n{thur}");
             }
-            if (tmp == "Thursday")
+            if (dayName == "Thursday")
             {
-                await ReplyAsync(halfday < 16 ? thur : $"(На завтра)\n{frid}");
+                await ReplyAsync(hour < 16 ? thur : $"(На завтра)\n{frid}");
             }
-            if (tmp == "Friday")
+            if (dayName == "Friday")
             {
-                await ReplyAsync(halfday < 16 ? frid : $"(На понедельник)\n{mon}");
+                await ReplyAsync(hour < 16 ? frid : $"(На понедельник)\n{mon}");
             }
-            if (tmp == "Saturday" || tmp == "Sunday")
+            if (dayName == "Saturday" || dayName == "Sunday")
             {
                 await ReplyAsync($"(На понедельник)\n{mon}");
             }
